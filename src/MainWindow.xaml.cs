@@ -60,7 +60,7 @@ namespace Updater
             {
                 try
                 {
-                    var archive = ArchiveFactory.Open(UpdateClass.Rar);
+                    using var archive = ArchiveFactory.Open(UpdateClass.Rar);
                     // An empty install folder falls back to the working directory; the trailing
                     // separator added below makes the prefix test reject sibling folders such as
                     // "App2" when the base is "App".
