@@ -116,8 +116,7 @@ namespace Updater
             else
             {
                 // Opaque red header for the failure view.
-                SolidColorBrush bacgroundColor = new SolidColorBrush(Color.FromArgb(255, 233, 84, 80));
-                Header.Background = bacgroundColor;
+                Header.Background = new SolidColorBrush(Color.FromArgb(255, 233, 84, 80));
                 InstallUpdateGrid.Visibility = Visibility.Hidden;
                 SuccessInstallUpdateGrid.Visibility = Visibility.Hidden;
                 FailedInstallUpdateGrid.Visibility = Visibility.Visible;
