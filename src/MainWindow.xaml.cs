@@ -80,8 +80,8 @@ namespace Updater
                             {
                                 // Entries under a "Debug\" folder in the archive land directly in
                                 // the install folder, e.g. "Debug\lib\a.dll" becomes "lib\a.dll".
-                                string tempPath = entry.Key.Replace("Debug\\", "");
-                                string path = System.IO.Path.GetFullPath(System.IO.Path.Combine(UpdateClass.Path, tempPath));
+                                string relativePath = entry.Key.Replace("Debug\\", "");
+                                string path = System.IO.Path.GetFullPath(System.IO.Path.Combine(UpdateClass.Path, relativePath));
                                 // An entry that resolves outside the install folder, for example
                                 // through "..\", is skipped rather than written.
                                 if (!path.StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase))
